@@ -319,9 +319,11 @@ namespace ProConOS_eCLR
             if (MainOpMode == 2)
             {
                 // Deactivation writes the command word straight to the output and returns,
-                // bypassing the handshake.
+                // bypassing the handshake. A pending stop or start word is dropped, so it can't
+                // time out into an error while inactive.
                 if (!IN_ACTIVATE)
                 {
+                    SendPara = false;
                     OUT_READY = false;
                     OUT_STOP = false;
                     OUT_COUNT = false;

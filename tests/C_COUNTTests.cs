@@ -127,6 +127,18 @@ namespace ProConOS_eCLR.Tests
             Activate(Valid());
             Assert.True(block.OUT_READY);
             Assert.False(block.OUT_ERROR);
+            // Deactivation while the stop word awaits its echo must not time out into an error.
+            block.IN_STOP = true;
+            Cycle();
+            block.IN_ACTIVATE = false;
+            var clock = Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < 2300)
+            {
+                Cycle();
+                Thread.Sleep(10);
+            }
+            Assert.False(block.OUT_ERROR);
+            Assert.Equal(0, block.OUT_DIAG_CODE);
         }
         
         [Theory]
