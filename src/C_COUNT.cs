@@ -101,11 +101,10 @@ namespace ProConOS_eCLR
         {
             // Every return below also skips the handshake and the TON update at the end, so the
             // timer input keeps its previous value for that cycle.
-            bool trueValue = true;
             
             // A rising activation resets all outputs and phase counters so a restart after an
             // error begins clean.
-            if (MainOpMode == 0 && IN_ACTIVATE == trueValue)
+            if (MainOpMode == 0 && IN_ACTIVATE)
             {
                 MainOpMode = 1;
                 ParaOpMode = 0;
@@ -136,7 +135,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Initialize_00 == 1)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         __temp_1 = InC_Count.I_InputSwitching < 0;
@@ -181,7 +180,7 @@ namespace ProConOS_eCLR
                         OutData = OutData | __temp_7;
                         __temp_8 = (uint) ( (ushort) InC_Count.I_SourceGateConnection << (short)20 );
                         OutData = OutData | __temp_8;
-                        __temp_9 = (uint) ( ( InC_Count.I_BehaviourBusReset == trueValue ? 1 : 0 ) << (short)19 );
+                        __temp_9 = (uint) ( ( InC_Count.I_BehaviourBusReset ? 1 : 0 ) << (short)19 );
                         OutData = OutData | __temp_9;
                         __temp_10 = (uint) ( (ushort) InC_Count.I_PulseWidth << (short)16 );
                         OutData = OutData | __temp_10;
@@ -191,7 +190,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Initialize_00 == 2)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         Startwert = (uint) InC_Count.I_StartValue;
@@ -215,7 +214,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Initialize_00 == 3)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         Endwert = (uint) InC_Count.I_EndValue;
@@ -237,7 +236,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Initialize_00 == 4)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         __temp_15 = InC_Count.I_Gate < 0;
@@ -263,11 +262,11 @@ namespace ProConOS_eCLR
                         OutData = 335544320;
                         // Same layout as the first parameter word: continuous in bit 23, gate in
                         // 20 to 22, direction in 19, output in 16 to 18.
-                        __temp_19 = (uint) ( ( InC_Count.I_Continuous == trueValue ? 1 : 0 ) << (short)23 );
+                        __temp_19 = (uint) ( ( InC_Count.I_Continuous ? 1 : 0 ) << (short)23 );
                         OutData = OutData | __temp_19;
                         __temp_20 = (uint) ( (ushort) InC_Count.I_Gate << (short)20 );
                         OutData = OutData | __temp_20;
-                        __temp_21 = (uint) ( ( InC_Count.I_Direction == trueValue ? 1 : 0 ) << (short)19 );
+                        __temp_21 = (uint) ( ( InC_Count.I_Direction ? 1 : 0 ) << (short)19 );
                         OutData = OutData | __temp_21;
                         __temp_22 = (uint) ( (ushort) InC_Count.I_Output << (short)16 );
                         OutData = OutData | __temp_22;
@@ -277,7 +276,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Initialize_00 == 5)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         // A zero word ends the parameter sequence. It is acknowledged only when
@@ -289,7 +288,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Initialize_00 == 6)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         OUT_READY = true;
@@ -354,7 +353,7 @@ namespace ProConOS_eCLR
                     // active.
                     OUT_VALUE = (int) (IN_INPUT_ADDRESS & 16777215);
                     OUT_COUNT = (IN_INPUT_ADDRESS & 16777216) != 0;
-                    if (R_TRIG_STOP.Q == trueValue)
+                    if (R_TRIG_STOP.Q)
                     {
                         // Stop is a two-step sequence: the stop command, then a zero word. Each
                         // step waits for its own acknowledge.
@@ -366,7 +365,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Program_00 == 1)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         OutData = 0;
@@ -376,7 +375,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Program_00 == 2)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         PrgOpMode = 3;
@@ -389,7 +388,7 @@ namespace ProConOS_eCLR
                     OUT_STOP = true;
                     OUT_VALUE = (int) (IN_INPUT_ADDRESS & 16777215);
                     OUT_COUNT = (IN_INPUT_ADDRESS & 16777216) != 0;
-                    if (R_TRIG_START.Q == trueValue)
+                    if (R_TRIG_START.Q)
                     {
                         OUT_STOP = false;
                         // Start follows the same command and zero-word sequence. OUT_READY returns
@@ -401,7 +400,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Program_00 == 4)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         OutData = 0;
@@ -411,7 +410,7 @@ namespace ProConOS_eCLR
                 }
                 else if (_T_Program_00 == 5)
                 {
-                    if (SendReady == trueValue)
+                    if (SendReady)
                     {
                         SendReady = false;
                         OUT_READY = true;
@@ -446,7 +445,7 @@ namespace ProConOS_eCLR
             // Handshake shared by all phases. On the first cycle with SendPara set, OutData goes
             // to the output word and is then cut down to the echo it expects back. Later cycles
             // wait for that echo in the input word, with TON_1 as the timeout.
-            __temp_23 = SendPara == trueValue;
+            __temp_23 = SendPara;
             __temp_24 = !( SendReady );
             if (__temp_23 && __temp_24)
             {
@@ -465,7 +464,7 @@ namespace ProConOS_eCLR
                     SendPara = false;
                     SendReady = true;
                 }
-                else if (TON_1.Q == trueValue)
+                else if (TON_1.Q)
                 {
                     first = false;
                     SendPara = false;
