@@ -176,13 +176,13 @@ namespace ProConOS_eCLR
                         // true and width 3 give
                         // 0x30000000|0x02000000|0x00500000|0x00080000|0x00030000 = 0x325B0000.
                         OutData = 805306368;
-                        __temp_7 = (uint) ( (ushort) InC_Count.I_InputSwitching << (short)24 );
+                        __temp_7 = (uint) ( (ushort) InC_Count.I_InputSwitching << 24 );
                         OutData = OutData | __temp_7;
-                        __temp_8 = (uint) ( (ushort) InC_Count.I_SourceGateConnection << (short)20 );
+                        __temp_8 = (uint) ( (ushort) InC_Count.I_SourceGateConnection << 20 );
                         OutData = OutData | __temp_8;
-                        __temp_9 = (uint) ( ( InC_Count.I_BehaviourBusReset ? 1 : 0 ) << (short)19 );
+                        __temp_9 = (uint) ( ( InC_Count.I_BehaviourBusReset ? 1 : 0 ) << 19 );
                         OutData = OutData | __temp_9;
-                        __temp_10 = (uint) ( (ushort) InC_Count.I_PulseWidth << (short)16 );
+                        __temp_10 = (uint) ( (ushort) InC_Count.I_PulseWidth << 16 );
                         OutData = OutData | __temp_10;
                         ParaOpMode = 2;
                         SendPara = true;
@@ -262,13 +262,13 @@ namespace ProConOS_eCLR
                         OutData = 335544320;
                         // Same layout as the first parameter word: continuous in bit 23, gate in
                         // 20 to 22, direction in 19, output in 16 to 18.
-                        __temp_19 = (uint) ( ( InC_Count.I_Continuous ? 1 : 0 ) << (short)23 );
+                        __temp_19 = (uint) ( ( InC_Count.I_Continuous ? 1 : 0 ) << 23 );
                         OutData = OutData | __temp_19;
-                        __temp_20 = (uint) ( (ushort) InC_Count.I_Gate << (short)20 );
+                        __temp_20 = (uint) ( (ushort) InC_Count.I_Gate << 20 );
                         OutData = OutData | __temp_20;
-                        __temp_21 = (uint) ( ( InC_Count.I_Direction ? 1 : 0 ) << (short)19 );
+                        __temp_21 = (uint) ( ( InC_Count.I_Direction ? 1 : 0 ) << 19 );
                         OutData = OutData | __temp_21;
-                        __temp_22 = (uint) ( (ushort) InC_Count.I_Output << (short)16 );
+                        __temp_22 = (uint) ( (ushort) InC_Count.I_Output << 16 );
                         OutData = OutData | __temp_22;
                         ParaOpMode = 5;
                         SendPara = true;
